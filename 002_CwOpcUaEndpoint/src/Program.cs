@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.ServiceModel;
+using Opc.Ua;
+using Opc.Ua.Configuration;
+
+namespace CwOpcUaEndpoint
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            int Language = 1029;
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            ApplicationInstance application = new ApplicationInstance
+            {
+                ApplicationType = ApplicationType.Client,
+                ConfigSectionName = "BridaNix.CwOpcUaEndpoint"
+            };
+
+            // load the application configuration.
+            string executableDirectoryName = Path.GetDirectoryName(Application.ExecutablePath);
+            string ConfigFilePath = Path.Combine(executableDirectoryName, "BridaNix.CwOpcUaEndpoint.Config.xml");
+            application.LoadApplicationConfiguration(ConfigFilePath, false).Wait();
+            ApplicationConfiguration applicationConfiguration = application.ApplicationConfiguration;
+
+            // check the application certificate.
+            applicationConfiguration.SecurityConfiguration.RejectSHA1SignedCertificates = false;
+            applicationConfiguration.SecurityConfiguration.MinimumCertificateKeySize = 1024;
+            applicationConfiguration.CertificateValidator.Update(applicationConfiguration.SecurityConfiguration).Wait();
+            application.CheckApplicationInstanceCertificate(false, 0).Wait();
+
+            Language = 0x409;
+            if ((args.Count() >= 1) && (args[0] == "cert"))
+            {
+                // Pass culture of language
+                System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("en");
+                System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+
+                // Show certificate window
+                Application.Run(new Certificates(application.ApplicationConfiguration, Language));
+            }
+            else if ((args.Count() <= 1) || ((args.Count() == 2) && (args[0].StartsWith("/dmf:"))))
+            {
+                // Pass culture of language
+                System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("en");
+                System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+
+                // Remove extra quote marks
+                string Param = "";
+                if (args.Count() == 1)
+                {
+                    Param = args[0];
+                }
+                else if (args.Count() == 2)
+                {
+                    Param = args[1];
+                    if (Param.StartsWith("/par:")) Param = Param.Remove(0, 5);
+                }
+                Application.Run(new Config(Param, application.ApplicationConfiguration, Language));
+            }
+            else if ((args.Count() >= 1) && (args[0].StartsWith("endpoint_")))
+            {
+                // Starts as a service (args[1] is the language)
+                ServiceHost CwOpc;
+                CwOpc = new ServiceHost(typeof(CW_WCF.CwOpcService));
+                try
+                {
+                    CwOpc.Open();
+                }
+                catch (Exception)
+                {
+                }
+                // Pass language
+                int llanguage = 0;
+                try
+                {
+                    llanguage = int.Parse(args[1]);
+                }
+                catch { }
+                if (llanguage == 1029)
+                {
+                    System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("cs");
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                }
+                else
+                {
+                    System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("en");
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                    Language = 1033;
+                }
+                CW_WCF.CwOpcService.CallCwOpc = new Endpoint(application.ApplicationConfiguration) { Language = Language };
+                if (CwOpc.ChannelDispatchers.Count > 0 && args.Count() > 0)
+                {
+                    int port = CwOpc.ChannelDispatchers[0].Listener.Uri.Port;
+                    while (true)
+                        try
+                        {
+                            Microsoft.Win32.RegistryKey WaitHandle = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\BridaNix\\Control Web OPC UA Driver");
+
+                            WaitHandle.SetValue(args[0], port.ToString());
+                            WaitHandle.Close();
+                            break;
+                        }
+                        catch
+                        {
+                            System.Threading.Thread.Sleep(100);
+                        }
+
+                    Application.Run();
+                }
+                CwOpc.Close();
+            }
+        }
+    }
+
+    /// <summary>
+    /// CW module and channel directions
+    /// </summary>
+    public enum TControlWebDirection
+    {
+        [System.ComponentModel.Description("output")]
+        dirOutput = 1,
+        [System.ComponentModel.Description("input")]
+        dirInput = 2,
+        [System.ComponentModel.Description("bidirectional")]
+        dirBidirect = 3
+    };
+
+    /// <summary>
+    /// Every parameter has its data type
+    /// </summary>
+    public enum TControlWebValueType
+    {
+        [System.ComponentModel.Description("boolean")]
+        vtBoolean = 2, // BOOLEAN
+        [System.ComponentModel.Description("shortcard")]
+        vtShortCard = 3, // SHORTCARD
+        [System.ComponentModel.Description("cardinal")]
+        vtCardinal = 4, // CARDINAL
+        [System.ComponentModel.Description("longcard")]
+        vtLongCard = 5, // LONGCARD
+        [System.ComponentModel.Description("shortint")]
+        vtShortInt = 6, // SHORTINT
+        [System.ComponentModel.Description("integer")]
+        vtInteger = 7, // INTEGER
+        [System.ComponentModel.Description("longint")]
+        vtLongInt = 8, // LONGINT
+        [System.ComponentModel.Description("shortreal")]
+        vtReal = 9, // SHORTREAL
+        [System.ComponentModel.Description("real")]
+        vtLongReal = 10, // REAL
+        [System.ComponentModel.Description("string")]
+        vtDString = 14, // DSTRING
+        [System.ComponentModel.Description("data")]
+        vtData = 20 // SAFEARRAY [] OF BYTE = array of byte
+    };
+}
