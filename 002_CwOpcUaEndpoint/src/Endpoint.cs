@@ -1991,7 +1991,7 @@ namespace CwOpcUaEndpoint
                                         values2 = (sbyte[])ValueObject;
                                         Count = values2.Count();
                                     }
-                                    if (ValueObject is byte[])
+                                    if (ValueObject.GetType() == typeof(byte[]))
                                     {
                                         values3 = (byte[])ValueObject;
                                         Count = values3.Count();
@@ -2001,7 +2001,7 @@ namespace CwOpcUaEndpoint
                                         values4 = (short[])ValueObject;
                                         Count = values4.Count();
                                     }
-                                    if (ValueObject is ushort[])
+                                    if (ValueObject.GetType() == typeof(ushort[]))
                                     {
                                         values5 = (ushort[])ValueObject;
                                         Count = values5.Count();
@@ -2011,7 +2011,7 @@ namespace CwOpcUaEndpoint
                                         values6 = (int[])ValueObject;
                                         Count = values6.Count();
                                     }
-                                    if (ValueObject is uint[])
+                                    if (ValueObject.GetType() == typeof(uint[]))
                                     {
                                         values7 = (uint[])ValueObject;
                                         Count = values7.Count();
@@ -2021,7 +2021,7 @@ namespace CwOpcUaEndpoint
                                         values8 = (long[])ValueObject;
                                         Count = values8.Count();
                                     }
-                                    if (ValueObject is ulong[])
+                                    if (ValueObject.GetType() == typeof(ulong[]))
                                     {
                                         values9 = (ulong[])ValueObject;
                                         Count = values9.Count();
@@ -2493,7 +2493,7 @@ namespace CwOpcUaEndpoint
                         // With ranges, the array sent holds only the run's elements, and
                         // IndexRange tells the server where they go. For channels 11 to 13 of an
                         // array starting at channel 10, that is "1:3" with three elements.
-                        if (ServerSupportWriteArrayRanges)
+                        if (ServerSupportWriteArrayRanges && (CurrentItem.itemInfo.builtInType != BuiltInType.ExtensionObject))
                         {
                             if (IdxN == Idx + 1)
                             {
