@@ -82,8 +82,8 @@ namespace CwOpcUaEndpoint
         /// Builds one ChannelsGroup for each instance of an [items] or [monitored_items] section;
         /// these sections may repeat. A group is created only when the first item line arrives, so
         /// a section holding only interval keys adds nothing. Item lines have the form
-        /// "first[..last],type,direction=itemId". Parsing stops at the first bad entry with a
-        /// message; groups already added stay in the tree.
+        /// "first[..last],type,direction=itemId". Parsing stops at the first bad entry and returns
+        /// false with the reason in ErrorString; LoadPar then fails.
         /// </summary>
         bool ReadChannels(bool Create, IniReader Ini, out string ErrorString)
         {
@@ -297,7 +297,8 @@ namespace CwOpcUaEndpoint
 
 
         /// <summary>
-        /// Returns 1 on success and 0 on failure; after an exception ErrorString stays null.
+        /// Returns 1 on success and 0 on failure, e.g. a bad item line with ReadChannels'
+        /// ErrorString; after an exception ErrorString stays null.
         /// Settings is reused, not recreated, so a server key missing from the file keeps its
         /// previous value. Only URL is reset first.
         /// </summary>
@@ -380,8 +381,10 @@ namespace CwOpcUaEndpoint
                 ServerTreeElem = new TreeNode(Lan("OPC UA Server ", "OPC UA Server "));
                 treePar.Nodes.Add(ServerTreeElem);
 
-                ReadChannels(true, Ini, out ErrorString);
+                bool channelsRead = ReadChannels(true, Ini, out ErrorString);
                 treePar.EndUpdate();
+                if (!channelsRead)
+                    return 0;
                 ServerTreeElem.Expand();
                 // Selecting the server node shows the loaded Settings in the property grid.
                 ParTreeSelect(ServerTreeElem);
@@ -650,7 +653,7 @@ namespace CwOpcUaEndpoint
             {
                 if (treePar.SelectedNode.Tag is ChannelsGroup)
                 {
-                    treePar.Nodes.Remove(treePar.SelectedNode);
+                    treePar.SelectedNode.Remove();
                 }
             }
         }
@@ -1443,7 +1446,7 @@ namespace CwOpcUaEndpoint
             {
                 ChannelDesc ch = treePar.SelectedNode.Tag as ChannelDesc;
                 (treePar.SelectedNode.Parent.Tag as ChannelsGroup).Channels.Remove(ch);
-                treePar.Nodes.Remove(treePar.SelectedNode);
+                treePar.SelectedNode.Remove();
             }
         }
 
@@ -1461,7 +1464,7 @@ namespace CwOpcUaEndpoint
                         if (MessageBox.Show(Config.MainConfigForm, Lan("Are you sure you want to delete selected group", "Určitě chcete smazat vybranou skupinu"), Lan("Delete", "Smazat"),
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         {
-                            treePar.Nodes.Remove(treePar.SelectedNode);
+                            treePar.SelectedNode.Remove();
                         }
                     }
                     else if ((treePar.SelectedNode.Tag is ChannelDesc) && (treePar.SelectedNode.Parent.Tag is ChannelsGroup))
@@ -1471,7 +1474,7 @@ namespace CwOpcUaEndpoint
                         {
                             ChannelDesc ch = treePar.SelectedNode.Tag as ChannelDesc;
                             (treePar.SelectedNode.Parent.Tag as ChannelsGroup).Channels.Remove(ch);
-                            treePar.Nodes.Remove(treePar.SelectedNode);
+                            treePar.SelectedNode.Remove();
                         }
                     }
 
