@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.ServiceModel;
+using System.Threading;
+using CW_WCF;
+using Microsoft.Win32;
+
+namespace CwOpcUaEndpoint.Tests
+{
+    /// <summary>
+    /// The endpoint service started as the runtime starts it (`CwOpcUaEndpoint.exe endpoint_&lt;id&gt; 1033`), and a
+    /// client that calls it over WCF as the driver does: port from the registry, net.tcp duplex channel.
+    /// </summary>
+    [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
+    public sealed class EndpointService : ICwOpcDuplexCallback, IDisposable
+    {
+        const string Key = "Software\\BridaNix\\Control Web OPC UA Driver";
+        const string Id = "endpoint_test";
+        public readonly Process Process;
+        public readonly ICwOpcService Service;
+        readonly List<KeyValuePair<int, object>> notifications = new List<KeyValuePair<int, object>>();
+
+        public EndpointService()
+        {
+            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(Key))
+                k.DeleteValue(Id, false);
+            Process = MonoProcess.Start(Path.Combine(MonoProcess.BinDir, "CwOpcUaEndpoint.exe"), Id + " 1033");
+            object port = null;
+            for (int i = 0; i < 600 && port == null && !Process.HasExited; i++)
+            {
+                Thread.Sleep(100);
+                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(Key))
+                    port = k.GetValue(Id);
+            }
+            if (port == null)
+                throw new InvalidOperationException("the endpoint service did not register its port");
+            var factory = new DuplexChannelFactory<ICwOpcService>(new InstanceContext(this), new NetTcpBinding(SecurityMode.None),
+                new EndpointAddress("net.tcp://localhost:" + port + "/"));
+            Service = factory.CreateChannel();
+        }
+
+        public void OnChangeNotification(int ChannelNumber, object Value)
+        {
+            lock (notifications)
+                notifications.Add(new KeyValuePair<int, object>(ChannelNumber, Value));
+        }
+
+        /// <summary>
+        /// Returns and forgets the notifications received so far, in order.
+        /// </summary>
+        public List<KeyValuePair<int, object>> TakeNotifications()
+        {
+            lock (notifications)
+            {
+                var r = new List<KeyValuePair<int, object>>(notifications);
+                notifications.Clear();
+                return r;
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                ((ICommunicationObject)Service).Abort();
+            }
+            catch
+            {
+            }
+            if (!Process.WaitForExit(15000))
+                Process.Kill();
+            Process.WaitForExit();
+        }
+    }
+}
