@@ -139,7 +139,7 @@ namespace CwOpcUaEndpoint
                         {
                             if (Monitored == false)
                             {
-                                ErrorString = Lan("Can not define publishing_interval in not monitored section", "Parametr publishing_interval je možné definovat jen v sekci monitored_items");
+                                ErrorString = Lan("Can not define sampling_interval in not monitored section", "Parametr sampling_interval je možné definovat jen v sekci monitored_items");
                                 return false;
                             }
                             if (!Int32.TryParse(value, out groupSamplingInterval))
