@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using CW_WCF;
 using Microsoft.Win32;
 
@@ -60,15 +61,26 @@ namespace CwOpcUaEndpoint.Tests
             }
         }
 
+        /// <summary>
+        /// Ends the endpoint as the driver does, by Disconnect (with SetParameter 600 back to 0): under Mono the service
+        /// does not see a closed or aborted client channel, so ChannelError never ends it. The reply of Disconnect can
+        /// be lost when the process exits first, hence the bounded wait.
+        /// </summary>
         public void Dispose()
         {
-            try
-            {
-                ((ICommunicationObject)Service).Abort();
-            }
-            catch
-            {
-            }
+            if (!Process.HasExited)
+                Task.Run(() =>
+                {
+                    try
+                    {
+                        Service.SetParameter(600, 0);
+                        Service.Disconnect();
+                    }
+                    catch
+                    {
+                    }
+                }).Wait(5000);
+            ((ICommunicationObject)Service).Abort();
             if (!Process.WaitForExit(15000))
                 Process.Kill();
             Process.WaitForExit();
