@@ -27,7 +27,7 @@ namespace CwOpcUaEndpoint.Tests
 
         /// <summary>
         /// A group without subscription: channels 1 Int32, 2 Byte, 3 ReadOnly, 4 LocalizedText, 10..14 Int32Array,
-        /// 15..18 DoubleArray.
+        /// 15..18 DoubleArray, 20..25 the bytes of Extension.
         /// </summary>
         static int AddDemoGroup(ICwOpcService s)
         {
@@ -40,6 +40,7 @@ namespace CwOpcUaEndpoint.Tests
             Assert.True(s.AddItem(g, 4, 1, "ns=2;s=Demo.LocalizedText", 0));
             Assert.True(s.AddItem(g, 10, 5, "ns=2;s=Demo.Int32Array", 0));
             Assert.True(s.AddItem(g, 15, 4, "ns=2;s=Demo.DoubleArray", 0));
+            Assert.True(s.AddItem(g, 20, 6, "ns=2;s=Demo.Extension", 0));
             Assert.True(s.UpdateGroup(g, out error), error.ToString());
             return g;
         }
@@ -294,6 +295,10 @@ namespace CwOpcUaEndpoint.Tests
                 var s = ConnectDemo(e, server);
                 Write(s, new[] { 12, 13 }, -20, -30);
                 Assert.Equal(new object[] { 1, 2, -20, -30, 5 }, Read(s, 10, 11, 12, 13, 14));
+                // An ExtensionObject is written whole, with no index range, even with ranges on: its body from the values
+                // last written per channel.
+                Assert.Equal(new object[] { 0u }, Write(s, new[] { 21 }, 9));
+                Assert.Equal(new object[] { (byte)0, (byte)9, (byte)0 }, Read(s, 20, 21, 22));
                 s.SetParameter(100, 0);
                 Assert.Equal(new object[] { 0u }, Write(s, new[] { 11 }, 99));
                 // The whole array is written from the values last written per channel; never written ones are 0.
