@@ -386,7 +386,9 @@ namespace CwOpcUaEndpoint
                 if (!channelsRead)
                     return 0;
                 ServerTreeElem.Expand();
-                // Selecting the server node shows the loaded Settings in the property grid.
+                // Selecting the server node shows the loaded Settings in the property grid, and makes
+                // AddToPar start a new group.
+                treePar.SelectedNode = ServerTreeElem;
                 ParTreeSelect(ServerTreeElem);
                 return 1;
             }
@@ -411,6 +413,7 @@ namespace CwOpcUaEndpoint
 
             treePar.EndUpdate();
             ServerTreeElem.Expand();
+            treePar.SelectedNode = ServerTreeElem;
             ParTreeSelect(ServerTreeElem);
         }
 
@@ -1344,14 +1347,14 @@ namespace CwOpcUaEndpoint
                 tn.Expand();
                 // Adding from the server node selects the new group; otherwise the new channel is
                 // selected. The next add then uses that channel's parent, so repeated adds stay in
-                // one group.
+                // one group. Expanding a collapsed group rebuilt its channel nodes, hence ch.treeNode.
                 if (treePar.SelectedNode == ServerTreeElem)
                 {
                     treePar.SelectedNode = tn;
                 }
                 else
                 {
-                    treePar.SelectedNode = Tn;
+                    treePar.SelectedNode = ch.treeNode;
                 }
             }
             catch

@@ -255,10 +255,10 @@ namespace CwOpcUaEndpoint.Tests
                 TreeView opc = OpcTree(form);
                 TreeView par = ParTree(form);
                 TreeNode demo = Ui.Run(() => Node(opc.Nodes, "Demo"));
+                // Nothing is clicked in the parameter tree: loading the file selected the server node, so a new group is made.
                 Ui.Run(() =>
                 {
                     demo.Expand();
-                    par.SelectedNode = par.Nodes[0];
                     foreach (string name in new[] { "Int32Array", "ReadOnly", "Extension", "Float" })
                     {
                         opc.SelectedNode = Node(demo.Nodes, name);
@@ -270,25 +270,27 @@ namespace CwOpcUaEndpoint.Tests
                     + "10..15: ns=2;s=Demo.Extension vtShortCard dirInput 0; 16: ns=2;s=Demo.Float vtReal dirBidirect 0}",
                     Ui.Run(() => Describe(new[] { groups[1] })));
 
+                // Add All into the loaded group, still collapsed: expanding it rebuilds its channel nodes after each add.
                 Click(form, "toolToggleCheckBoxes_Click");
                 Ui.Run(() =>
                 {
-                    par.SelectedNode = par.Nodes[0];
+                    par.SelectedNode = groups[0];
                     demo.Checked = true;
                 });
                 Assert.Equal("Select: Selected node can not be communicated. Do you want to sellect all child nodes.", Message());
                 Assert.False(Ui.Run(() => demo.Checked));
                 Assert.Equal(23, Ui.Run(() => demo.Nodes.Cast<TreeNode>().Count(n => n.Checked)));
                 Click(form, "toolAddAll_Click");
-                string added = Ui.Run(() => Describe(groups[2].Nodes));
-                Assert.StartsWith("17: ns=2;s=Demo.Boolean vtBoolean dirBidirect 0; 18: ns=2;s=Demo.SByte vtShortInt dirBidirect 0;", added);
+                Assert.Empty(Ui.TakeMessages());
+                string added = Ui.Run(() => Describe(groups[0].Nodes));
+                Assert.StartsWith("1..3: ns=2;s=Many.Var001 vtLongInt dirInput 0; 17: ns=2;s=Demo.Boolean vtBoolean dirBidirect 0; 18: ns=2;s=Demo.SByte vtShortInt dirBidirect 0;", added);
                 Assert.EndsWith("54: ns=2;s=Demo.ReadOnly vtLongInt dirInput 0; 55: ns=2;s=Demo.Counter vtLongCard dirInput 0", added);
-                Assert.Equal(23, Ui.Run(() => groups[2].Nodes.Count));
+                Assert.Equal(24, Ui.Run(() => groups[0].Nodes.Count));
                 Assert.Equal(55, form.LastchannelNumber);
 
                 Click(form, "toolAddGroup_Click");
-                Assert.Equal(4, Ui.Run(() => groups.Count));
-                Ui.Run(() => par.SelectedNode = groups[3]);
+                Assert.Equal(3, Ui.Run(() => groups.Count));
+                Ui.Run(() => par.SelectedNode = groups[2]);
                 Click(form, "toolDeleteGroup_Click");
                 Ui.Run(() => par.SelectedNode = groups[1].Nodes[0]);
                 Click(form, "toolStripButton8_Click_1");
@@ -298,7 +300,7 @@ namespace CwOpcUaEndpoint.Tests
                 Ui.Run(() => par.SelectedNode = groups[0]);
                 Ui.Run(() => Private.Call(form, "treePar_KeyDown", par, new KeyEventArgs(Keys.Delete)));
                 Assert.Equal("Delete: Are you sure you want to delete selected group", Message());
-                Assert.Equal(new[] { "Items", "Items" }, Ui.Run(() => groups.Cast<TreeNode>().Select(n => n.Text).ToArray()));
+                Assert.Equal(new[] { "Items" }, Ui.Run(() => groups.Cast<TreeNode>().Select(n => n.Text).ToArray()));
                 Assert.Equal("Items 0 {10..15: ns=2;s=Demo.Extension vtShortCard dirInput 0; 16: ns=2;s=Demo.Float vtReal dirBidirect 0}",
                     Ui.Run(() => Describe(new[] { groups[0] })));
                 Assert.Equal(2, Ui.Run(() => ((ChannelsGroup)groups[0].Tag).Channels.Count));
