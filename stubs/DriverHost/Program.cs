@@ -27,8 +27,12 @@ namespace DriverHost
                 Console.WriteLine("usage: DriverHost endpoint_<id>\n" + Usage);
                 return 2;
             }
-            var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\BridaNix\\Control Web OPC UA Driver");
-            object port = key == null ? null : key.GetValue(args[0]);
+            // The endpoint service writes its port under one of the maker's keys, as a value named by args[0].
+            object port = null;
+            using (var maker = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\BridaNix"))
+                foreach (string name in maker?.GetSubKeyNames() ?? new string[0])
+                    using (var key = maker.OpenSubKey(name))
+                        port = port ?? key.GetValue(args[0]);
             if (port == null)
             {
                 Console.WriteLine("no port registered for " + args[0]);

@@ -17,7 +17,6 @@ namespace CwOpcUaEndpoint.Tests
     [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public sealed class EndpointService : ICwOpcDuplexCallback, IDisposable
     {
-        const string Key = "Software\\BridaNix\\Control Web OPC UA Driver";
         const string Id = "endpoint_test";
         public readonly Process Process;
         public readonly ICwOpcService Service;
@@ -25,21 +24,37 @@ namespace CwOpcUaEndpoint.Tests
 
         public EndpointService()
         {
-            using (RegistryKey k = Registry.CurrentUser.CreateSubKey(Key))
-                k.DeleteValue(Id, false);
+            using (RegistryKey k = KeyHolding(Id))
+                k?.DeleteValue(Id);
             Process = MonoProcess.Start(Path.Combine(MonoProcess.BinDir, "CwOpcUaEndpoint.exe"), Id + " 1033");
             object port = null;
             for (int i = 0; i < 600 && port == null && !Process.HasExited; i++)
             {
                 Thread.Sleep(100);
-                using (RegistryKey k = Registry.CurrentUser.OpenSubKey(Key))
-                    port = k.GetValue(Id);
+                using (RegistryKey k = KeyHolding(Id))
+                    port = k?.GetValue(Id);
             }
             if (port == null)
                 throw new InvalidOperationException("the endpoint service did not register its port");
             var factory = new DuplexChannelFactory<ICwOpcService>(new InstanceContext(this), new NetTcpBinding(SecurityMode.None),
                 new EndpointAddress("net.tcp://localhost:" + port + "/"));
             Service = factory.CreateChannel();
+        }
+
+        /// <summary>
+        /// The current user's key under Software\BridaNix that holds a value named id (where the service writes its port), or null.
+        /// </summary>
+        public static RegistryKey KeyHolding(string id)
+        {
+            using (RegistryKey maker = Registry.CurrentUser.OpenSubKey("Software\\BridaNix"))
+                foreach (string name in maker?.GetSubKeyNames() ?? new string[0])
+                {
+                    RegistryKey k = maker.OpenSubKey(name, true);
+                    if (k.GetValue(id) != null)
+                        return k;
+                    k.Close();
+                }
+            return null;
         }
 
         public void OnChangeNotification(int ChannelNumber, object Value)

@@ -123,7 +123,7 @@ namespace CwOpcUaEndpoint.Tests
         {
             using (var e = new EndpointService())
             {
-                using (RegistryKey k = Registry.CurrentUser.OpenSubKey("Software\\BridaNix\\Control Web OPC UA Driver"))
+                using (RegistryKey k = EndpointService.KeyHolding("endpoint_test"))
                     Assert.Equal("48410", k.GetValue("endpoint_test"));
                 ((IContextChannel)e.Service).OperationTimeout = TimeSpan.FromSeconds(5);
                 try
