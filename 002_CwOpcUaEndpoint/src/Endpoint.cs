@@ -2059,14 +2059,17 @@ namespace CwOpcUaEndpoint
                                         // a run starting at channel 12 reads from element 2. When
                                         // ranges are supported the returned slice already starts
                                         // at the requested element, so the offset stays 0.
-                                        IdxFirstArrayItem = ChannelNumber[Idx2] - CurrentItem.arrayInfo.FirstChannel;
+                                        // A scalar channel on an extension object takes its
+                                        // first byte.
+                                        if (CurrentItem.arrayInfo != null)
+                                            IdxFirstArrayItem = ChannelNumber[Idx2] - CurrentItem.arrayInfo.FirstChannel;
                                     }
                                     // The run continues only while channel numbers climb by
-                                    // exactly one and stay in the same array, the same rule that
-                                    // built the request. Each request therefore matches exactly
+                                    // exactly one and stay in the same array (a scalar's run is
+                                    // its own channel), the same rule that built the request. Each request therefore matches exactly
                                     // one entry in values, and Idx3 moves on by one per run.
                                     while ((Idx2 + j < ChannelNumber.Length)
-                                        && ((j == 0) || (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1))
+                                        && ((j == 0) || ((CurrentItem.arrayInfo != null) && (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1)))
                                         && (CurrentItem.arrayInfo == Items[ChannelNumber[Idx2 + j]].arrayInfo))
                                     {
                                         // A returned array shorter than the run, such as a range
@@ -2119,7 +2122,7 @@ namespace CwOpcUaEndpoint
                                 {
                                     int j = 0;
                                     while ((Idx2 + j < ChannelNumber.Length)
-                                        && ((j == 0) || (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1))
+                                        && ((j == 0) || ((CurrentItem.arrayInfo != null) && (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1)))
                                         && (CurrentItem.arrayInfo == Items[ChannelNumber[Idx2 + j]].arrayInfo))
                                     {
                                         Result[Idx2 + j] = values[Idx3].StatusCode.Code;
@@ -2135,7 +2138,7 @@ namespace CwOpcUaEndpoint
                             {
                                 int j = 0;
                                 while ((Idx2 + j < ChannelNumber.Length)
-                                    && ((j == 0) || (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1))
+                                    && ((j == 0) || ((CurrentItem.arrayInfo != null) && (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1)))
                                     && (CurrentItem.arrayInfo == Items[ChannelNumber[Idx2 + j]].arrayInfo))
                                 {
                                     Result[Idx2 + j] = values[Idx3].StatusCode.Code;
@@ -2148,7 +2151,7 @@ namespace CwOpcUaEndpoint
                         {
                             int j = 0;
                             while ((Idx2 + j < ChannelNumber.Length)
-                                && ((j == 0) || (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1))
+                                && ((j == 0) || ((CurrentItem.arrayInfo != null) && (ChannelNumber[Idx2 + j - 1] == ChannelNumber[Idx2 + j] - 1)))
                                 && (CurrentItem.arrayInfo == Items[ChannelNumber[Idx2 + j]].arrayInfo))
                             {
                                 Result[Idx2 + j] = values[Idx3].StatusCode.Code;
@@ -2468,8 +2471,8 @@ namespace CwOpcUaEndpoint
                         LastChannelNum1 = CurrentItem.arrayInfo.LastChannel;
                     }
                     // An extension object is always written whole, because its byte body is sent
-                    // back as one value.
-                    if (CurrentItem.itemInfo.builtInType == BuiltInType.ExtensionObject)
+                    // back as one value. A scalar channel on one writes the body's first byte.
+                    if ((CurrentItem.itemInfo.builtInType == BuiltInType.ExtensionObject) && (CurrentItem.arrayInfo != null))
                     {
                         ChNum = CurrentItem.arrayInfo.FirstChannel;
                         LastChannelNum1 = CurrentItem.arrayInfo.LastChannel;
@@ -2482,7 +2485,7 @@ namespace CwOpcUaEndpoint
                     // own.
                     NewValue.Value.ServerTimestamp = DateTime.MinValue; // ignore timestamps.
                     NewValue.Value.SourceTimestamp = DateTime.MinValue;
-                    if (CurrentItem.arrayInfo == null)
+                    if ((CurrentItem.arrayInfo == null) && (CurrentItem.itemInfo.builtInType != BuiltInType.ExtensionObject))
                     {
                         // Scalars go through ValueCw2OPC, which clamps integers and converts to
                         // the node's built-in type. An unsupported type turns into a null value.

@@ -26,14 +26,15 @@ namespace CwOpcUaEndpoint.Tests
         }
 
         /// <summary>
-        /// A group without subscription: channels 1 Int32, 2 Byte, 3 ReadOnly, 4 LocalizedText, 10..14 Int32Array,
-        /// 15..18 DoubleArray, 20..25 the bytes of Extension.
+        /// A group without subscription: channels 0 Extension as a scalar (its first byte), 1 Int32, 2 Byte, 3 ReadOnly,
+        /// 4 LocalizedText, 10..14 Int32Array, 15..18 DoubleArray, 20..25 the bytes of Extension.
         /// </summary>
         static int AddDemoGroup(ICwOpcService s)
         {
             int g;
             StringBuilder error;
             Assert.True(s.AddGroup(-1, out g));
+            Assert.True(s.AddItem(g, 0, 1, "ns=2;s=Demo.Extension", 0));
             Assert.True(s.AddItem(g, 1, 1, "ns=2;s=Demo.Int32", 0));
             Assert.True(s.AddItem(g, 2, 1, "ns=2;s=Demo.Byte", 0));
             Assert.True(s.AddItem(g, 3, 1, "ns=2;s=Demo.ReadOnly", 0));
@@ -203,7 +204,7 @@ namespace CwOpcUaEndpoint.Tests
             using (var e = new EndpointService())
             {
                 var s = ConnectDemo(e, server);
-                Assert.Equal(new object[] { -123456, (byte)200, 42, "en:Hello world", 2, 3, 4 }, Read(s, 1, 2, 3, 4, 11, 12, 13));
+                Assert.Equal(new object[] { (byte)1, -123456, (byte)200, 42, "en:Hello world", 2, 3, 4 }, Read(s, 0, 1, 2, 3, 4, 11, 12, 13));
 
                 object[] value, result;
                 Assert.True(s.ReadS_Start(4));
@@ -261,8 +262,8 @@ namespace CwOpcUaEndpoint.Tests
             using (var e = new EndpointService())
             {
                 var s = ConnectDemo(e, server);
-                Assert.Equal(new object[] { 0u, BadNotWritable, 0u, 0u }, Write(s, new[] { 1, 3, 11, 12 }, 7, 5, 20, 30));
-                Assert.Equal(new object[] { 7, 42, 1, 20, 30, 4, 5 }, Read(s, 1, 3, 10, 11, 12, 13, 14));
+                Assert.Equal(new object[] { 0u, 0u, BadNotWritable, 0u, 0u }, Write(s, new[] { 0, 1, 3, 11, 12 }, 6, 7, 5, 20, 30));
+                Assert.Equal(new object[] { (byte)6, 7, 42, 1, 20, 30, 4, 5 }, Read(s, 0, 1, 3, 10, 11, 12, 13, 14));
 
                 s.SetParameter(600, 1);
                 Assert.True(s.Disconnect());
