@@ -118,10 +118,10 @@ namespace CwOpcUaEndpoint
                 {
                     Array a = notification.Value.Value as Array;
                     // The handle holds the channel number set in AddItem. For arrays it is the
-                    // first channel of the array.
+                    // first channel of the array. A scalar channel takes the first element only.
                     int ChN = (int)monitoredItem.Handle;
                     int Idx = 0;
-                    for (CItem i = Items[ChN]; Idx < a.Length && i.arrayInfo == Items[ChN].arrayInfo; Idx++, ChN++)
+                    for (CItem i = Items[ChN]; Idx < a.Length && (Idx == 0 || i.arrayInfo != null) && i.arrayInfo == Items[ChN].arrayInfo; Idx++, ChN++)
                     {
                         CW_WCF.CwOpcService.CwService.OnChangeNotification(ChN, Object2TransportObject(a.GetValue(Idx)));
                     }

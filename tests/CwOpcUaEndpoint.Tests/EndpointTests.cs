@@ -317,11 +317,21 @@ namespace CwOpcUaEndpoint.Tests
                 Connect(s, server);
                 AddGroup(s, 200, 1, 1, "ns=2;s=Demo.Counter", 100);
                 AddGroup(s, 200, 10, 5, "ns=2;s=Demo.Int32Array", 100);
-                var n = Notifications(e, all => Of(all, 1).Count >= 2 && Of(all, 14).Count >= 1);
+                // A scalar channel given an array (its rank error ignored, as ignore_item_error does) takes the first
+                // element; the next channel keeps its own values.
+                int g;
+                StringBuilder error;
+                Assert.True(s.AddGroup(200, out g));
+                Assert.True(s.AddItem(g, 20, 1, "ns=2;s=Demo.Int32Array", 100));
+                Assert.True(s.AddItem(g, 21, 1, "ns=2;s=Demo.Counter", 100));
+                Assert.False(s.UpdateGroup(g, out error));
+                var n = Notifications(e, all => Of(all, 1).Count >= 2 && Of(all, 14).Count >= 1 && Of(all, 20).Count >= 1 && Of(all, 21).Count >= 2);
                 Assert.Equal(new object[] { 1, 2, 3, 4, 5 }, Enumerable.Range(10, 5).Select(c => Of(n, c).First()));
                 var counter = Of(n, 1);
                 Assert.True(counter.Count >= 2);
                 Assert.True((uint)counter[1] > (uint)counter[0]);
+                Assert.Equal(new object[] { 1 }, Of(n, 20));
+                Assert.All(Of(n, 21), v => Assert.IsType<uint>(v));
             }
         }
 
