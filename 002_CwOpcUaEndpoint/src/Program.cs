@@ -78,8 +78,12 @@ namespace CwOpcUaEndpoint
                 {
                     CwOpc.Open();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // Without an open host there is no port to register: say why and end.
+                    MessageBox.Show(ex.Message, args[0], MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    CwOpc.Abort();
+                    return;
                 }
                 // Pass language
                 int llanguage = 0;

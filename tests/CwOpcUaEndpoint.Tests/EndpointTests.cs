@@ -126,6 +126,14 @@ namespace CwOpcUaEndpoint.Tests
             {
                 using (RegistryKey k = EndpointService.KeyHolding("endpoint_test"))
                     Assert.Equal("48410", k.GetValue("endpoint_test"));
+                // A second service finds the port taken: it shows why and registers nothing.
+                using (RegistryKey k = EndpointService.KeyHolding("endpoint_busy"))
+                    k?.DeleteValue("endpoint_busy");
+                var second = MonoProcess.Start(Path.Combine(MonoProcess.BinDir, "CwOpcUaEndpoint.exe"), "endpoint_busy 1033");
+                Thread.Sleep(5000);
+                second.Kill();
+                using (RegistryKey k = EndpointService.KeyHolding("endpoint_busy"))
+                    Assert.Null(k);
                 ((IContextChannel)e.Service).OperationTimeout = TimeSpan.FromSeconds(5);
                 try
                 {
