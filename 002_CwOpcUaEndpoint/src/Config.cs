@@ -1389,7 +1389,14 @@ namespace CwOpcUaEndpoint
             if (openFileDialogPar.ShowDialog() == DialogResult.OK)
             {
                 String ErrorString;
-                LoadPar(openFileDialogPar.FileName, out ErrorString);
+                // As at start, a file that fails to load is reported and an empty configuration
+                // replaces what the failed load left.
+                if (LoadPar(openFileDialogPar.FileName, out ErrorString) == 0)
+                {
+                    MessageBox.Show(Lan("Error reading parameter file.", "Chyba při čtení parametrického souboru.") + "\n" + ErrorString,
+                        (Language == 1029) ? "Parametrický soubor" : "Parameter file", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    CreateNewPar();
+                }
             }
         }
 

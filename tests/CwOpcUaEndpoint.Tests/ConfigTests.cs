@@ -186,6 +186,13 @@ namespace CwOpcUaEndpoint.Tests
             Click(form, "toolStripButton3_Click");
             Assert.Contains("user_name=admin", File.ReadAllText(saved));
             Assert.Empty(Ui.TakeMessages());
+
+            // A file that fails to open is reported, and an empty configuration replaces the old one.
+            string bad = TempPar("[items]\n1,longint,input=ns=2;s=Demo.Int32\n");
+            Ui.Answer = f => FileDialog(f, bad);
+            Click(form, "toolStripButton7_Click");
+            Assert.Equal(new[] { "Parameter file: Error reading parameter file.\nParameter file: missing section [server]" }, Ui.TakeMessages());
+            Assert.Equal("UA Server", Ui.Run(() => Tree(form)));
         }
 
         [Fact]
