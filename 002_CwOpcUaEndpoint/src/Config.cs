@@ -427,8 +427,8 @@ namespace CwOpcUaEndpoint
         }
 
         /// <summary>
-        /// Returns 0 only if the file cannot be opened. It writes [server] and then one section per
-        /// group in tree order, in the format ReadChannels accepts.
+        /// Returns 0 only if the file cannot be opened, with the reason in ErrorString. It writes
+        /// [server] and then one section per group in tree order, in the format ReadChannels accepts.
         /// </summary>
         public int SavePar(String _ParFilePath, out String ErrorString)
         {
@@ -438,8 +438,9 @@ namespace CwOpcUaEndpoint
             {
                 file = new StreamWriter(_ParFilePath, false);
             }
-            catch
+            catch (Exception ex)
             {
+                ErrorString = ex.Message;
                 return 0;
             }
 
@@ -667,7 +668,9 @@ namespace CwOpcUaEndpoint
             {
                 ParFilePath = saveFileDialogPar.FileName;
                 String ErrorString;
-                SavePar(ParFilePath, out ErrorString);
+                if (SavePar(ParFilePath, out ErrorString) == 0)
+                    MessageBox.Show(Lan("Error writing parameter file.", "Chyba při zápisu parametrického souboru.") + "\n" + ErrorString,
+                        (Language == 1029) ? "Parametrický soubor" : "Parameter file", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1381,7 +1384,9 @@ namespace CwOpcUaEndpoint
                 ParFilePath = saveFileDialogPar.FileName;
             }
             String ErrorString;
-            SavePar(ParFilePath, out ErrorString);
+            if (SavePar(ParFilePath, out ErrorString) == 0)
+                MessageBox.Show(Lan("Error writing parameter file.", "Chyba při zápisu parametrického souboru.") + "\n" + ErrorString,
+                    (Language == 1029) ? "Parametrický soubor" : "Parameter file", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         private void toolStripButton7_Click(object sender, EventArgs e)

@@ -193,6 +193,11 @@ namespace CwOpcUaEndpoint.Tests
             Click(form, "toolStripButton7_Click");
             Assert.Equal(new[] { "Parameter file: Error reading parameter file.\nParameter file: missing section [server]" }, Ui.TakeMessages());
             Assert.Equal("UA Server", Ui.Run(() => Tree(form)));
+
+            // A file that cannot be written is reported.
+            Ui.Answer = f => FileDialog(f, Path.Combine(Path.GetTempPath(), "cwopcua-missing-folder", "x.par"));
+            Click(form, "toolStripButton2_Click");
+            Assert.StartsWith("Parameter file: Error writing parameter file.\nCould not find a part of the path", Assert.Single(Ui.TakeMessages()));
         }
 
         [Fact]
