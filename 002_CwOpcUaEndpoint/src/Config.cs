@@ -1180,8 +1180,8 @@ namespace CwOpcUaEndpoint
                     var brn = e.Node.Tag as BrowseNextCollection;
                     ReferenceDescriptionCollection refs = brn.coll;
                     // The parent collection is taken before the node is removed, because Remove
-                    // detaches the node from its parent.
-                    TreeNodeCollection nodes = e.Node.Parent.Nodes;
+                    // detaches the node from its parent. A top-level node's collection is the tree's.
+                    TreeNodeCollection nodes = (e.Node.Parent != null) ? e.Node.Parent.Nodes : treeOPC.Nodes;
                     nodes.Remove(e.Node);
                     AddItemsToOPCTree(refs, nodes);
                     Cursor.Current = Cursors.Default;

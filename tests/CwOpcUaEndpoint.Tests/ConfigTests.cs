@@ -241,6 +241,11 @@ namespace CwOpcUaEndpoint.Tests
                 Assert.Equal("101 Var001 Var100 <show next>", Ui.Run(() => many.Count + " " + many[0].Text + " " + many[99].Text + " " + many[100].Text));
                 Ui.Run(() => opc.SelectedNode = many[100]);
                 Assert.Equal("120 Var101 Var120", Ui.Run(() => many.Count + " " + many[100].Text + " " + many[119].Text));
+                // As with more than 100 nodes at the top: browsed into the tree's own nodes.
+                Ui.Run(() => Private.Call(form, "BrowseOPC", new Opc.Ua.NodeId("ns=2;s=Many"), opc.Nodes));
+                Ui.Run(() => opc.SelectedNode = opc.Nodes[100]);
+                Assert.Equal("120 Var101", Ui.Run(() => opc.Nodes.Count + " " + opc.Nodes[100].Text));
+                Ui.Run(() => Private.Call(form, "BrowseOPC", Opc.Ua.ObjectIds.ObjectsFolder, opc.Nodes));
 
                 Ui.Run(() =>
                 {
