@@ -400,11 +400,13 @@ namespace CwOpcUaEndpoint
 
 
         /// <summary>
-        /// Replaces Settings with a new instance and leaves only the server node in the tree.
+        /// Replaces Settings with a new instance and leaves only the server node in the tree;
+        /// channels are numbered from 1 again.
         /// </summary>
         void CreateNewPar()
         {
             Settings = new ServerSettings();
+            LastchannelNumber = 0;
             treePar.BeginUpdate();
             treePar.Nodes.Clear();
 
@@ -1042,6 +1044,8 @@ namespace CwOpcUaEndpoint
                 {
                     uid = new UserIdentity(Settings.UserName, Settings.Password);
                 }
+                // A session still open is closed before the new one replaces it.
+                Disconnect();
                 // 60000 is the session timeout in milliseconds.
                 UaSession = await Session.Create(appConfiguration, configuredEndpoint, false, false, "ControlWebOpcUaClientConfiguratorSession", 60000, uid, null);
                 // This handler turns a lost link into Disconnected.

@@ -416,7 +416,7 @@ namespace CwOpcUaEndpoint
                     break;
                 case 0x002E0000:
                     {
-                        ErrorString.Append("The subscription was transferred to another session");
+                        ErrorString.Append("The processing will complete asynchronously");
                     }
                     break;
                 case 0x002F0000:
@@ -1367,8 +1367,10 @@ namespace CwOpcUaEndpoint
             catch (AggregateException ae)
             {
                 ErrorString = new StringBuilder("");
-                foreach (Opc.Ua.ServiceResultException se in ae.InnerExceptions)
+                foreach (Exception ie in ae.InnerExceptions)
                 {
+                    // Any other failure is told as an unexpected error with its message.
+                    Opc.Ua.ServiceResultException se = ie as Opc.Ua.ServiceResultException ?? new Opc.Ua.ServiceResultException(ie, StatusCodes.BadUnexpectedError);
                     if (ErrorString.Length > 0)
                     {
                         ErrorString.Append(", ");
@@ -1468,19 +1470,23 @@ namespace CwOpcUaEndpoint
         private void Session_ReconnectComplete(object sender, EventArgs e)
         {
             OutDebug("[Endpoint] Session_ReconnectComplete >>");
-            // A completion from a handler that is no longer current is ignored.
-            if (sender != ReconnectHandler)
+            // The handler and the session are changed under the keep-alive lock.
+            lock (KeepAliveLock)
             {
-                return;
+                // A completion from a handler that is no longer current is ignored.
+                if (sender != ReconnectHandler)
+                {
+                    return;
+                }
+                KeepAliveErrors = 0;
+                // The reconnect handler may hand back a different session object. It replaces
+                // UaSession so later reads, writes and keep-alive checks use it.
+                UaSession = ReconnectHandler.Session;
+                ReconnectHandler.Dispose();
+                // Clearing the handler re-enables ReadS and WriteS, which refuse to run while it
+                // is set.
+                ReconnectHandler = null;
             }
-            KeepAliveErrors = 0;
-            // The reconnect handler may hand back a different session object. It replaces
-            // UaSession so later reads, writes and keep-alive checks use it.
-            UaSession = ReconnectHandler.Session;
-            ReconnectHandler.Dispose();
-            // Clearing the handler re-enables ReadS and WriteS, which refuse to run while it is
-            // set.
-            ReconnectHandler = null;
             OutDebug("[Endpoint] Session_ReconnectComplete <<");
         }
         public override bool Disconnect()
@@ -1787,8 +1793,8 @@ namespace CwOpcUaEndpoint
                                         out diagnosticInfos);
                         CurrentItemIdx = 0;
                         // This walks every item, so each channel of an extension object array has
-                        // a matching ReadValueId, one per channel. The index moves on only when
-                        // the value really is an ExtensionObject.
+                        // a matching ReadValueId, one per channel. The index moves on for each of
+                        // them; only a value that really is an ExtensionObject is kept.
                         foreach (CItem CurrentItem in g.Items)
                         {
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.ExtensionObject)
@@ -1796,8 +1802,8 @@ namespace CwOpcUaEndpoint
                                 if (values[CurrentItemIdx].Value is ExtensionObject)
                                 {
                                     CurrentItem.itemInfo.ExtensionObjectValue = values[CurrentItemIdx].Value as ExtensionObject;
-                                    CurrentItemIdx = CurrentItemIdx + 1;
                                 }
+                                CurrentItemIdx = CurrentItemIdx + 1;
                             }
                         }
 
@@ -2076,7 +2082,7 @@ namespace CwOpcUaEndpoint
                                         // cut short or a non-binary extension object with Count 0,
                                         // gives null values for the missing channels. They still
                                         // get the status code of the read.
-                                        if (j < Count)
+                                        if (j + IdxFirstArrayItem < Count)
                                         {
                                             Object o = null;
                                             if (values1 != null)

@@ -96,6 +96,7 @@ namespace CwOpcUaEndpoint
                 {
                     System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("cs");
                     System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                    Language = 1029;
                 }
                 else
                 {
