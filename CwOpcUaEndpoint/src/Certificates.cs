@@ -48,17 +48,15 @@ namespace CwOpcUaEndpoint
 
 
 
-        private SplitContainer splitContainer1;
-        private ListView listView1;
         private ListView listCertificates;
-        private ColumnHeader colIOrg;
+        private ColumnHeader colOrg;
         private ColumnHeader colName;
         private System.Windows.Forms.Button buttonTrust;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button buttonClose;
 
 
 
-        private System.Windows.Forms.ColumnHeader collType;
+        private System.Windows.Forms.ColumnHeader colStatus;
 
         public Certificates(
             ApplicationConfiguration _configuration, int _Language
@@ -101,13 +99,6 @@ namespace CwOpcUaEndpoint
         {
             foreach (X509Certificate2 cert in coll)
             {
-                var simpleName = cert.GetNameInfo(X509NameType.SimpleName, false);
-                var dnsName1 = cert.GetNameInfo(X509NameType.DnsFromAlternativeName, false);
-                var dnsName2 = cert.GetNameInfo(X509NameType.DnsName, false);
-                var emailName = cert.GetNameInfo(X509NameType.EmailName, false);
-                var upnName = cert.GetNameInfo(X509NameType.UpnName, false);
-                var urlName = cert.GetNameInfo(X509NameType.UrlName, false);
-
                 // A subject such as "CN=Server, O=Plant" gives CN "Server" and O "Plant"; parts
                 // that do not split into exactly two pieces on '=' are ignored.
                 var split = cert.Subject.Split(',');
@@ -139,7 +130,7 @@ namespace CwOpcUaEndpoint
         }
 
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonTrust_Click(object sender, EventArgs e)
         {
             // trust
             if (listCertificates.SelectedItems.Count == 1)
@@ -148,7 +139,6 @@ namespace CwOpcUaEndpoint
                 {
                     try
                     {
-                        string desc = listCertificates.SelectedItems[0].SubItems[1].Text;
                         X509Certificate2 cert = (X509Certificate2)listCertificates.SelectedItems[0].Tag;
 
                         DirectoryCertificateStore store = new DirectoryCertificateStore();
@@ -187,16 +177,6 @@ namespace CwOpcUaEndpoint
 
 
 
-        private void splitContainer2_Panel1_Paint(object sender, PaintEventArgs e)
-        {
-
-        }
-
-        private void splitContainer2_Panel2_Paint(object sender, PaintEventArgs e)
-        {
-
-        }
-
         private void listCertificates_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Only enabled for exactly one selected row that is still rejected.
@@ -206,7 +186,7 @@ namespace CwOpcUaEndpoint
 
 
 
-        private void button1_Click_1(object sender, EventArgs e)
+        private void buttonClose_Click(object sender, EventArgs e)
         {
             Close();
         }
@@ -236,11 +216,11 @@ namespace CwOpcUaEndpoint
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Certificates));
             this.listCertificates = new System.Windows.Forms.ListView();
-            this.collType = new System.Windows.Forms.ColumnHeader();
+            this.colStatus = new System.Windows.Forms.ColumnHeader();
             this.colName = new System.Windows.Forms.ColumnHeader();
-            this.colIOrg = new System.Windows.Forms.ColumnHeader();
+            this.colOrg = new System.Windows.Forms.ColumnHeader();
             this.buttonTrust = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.buttonClose = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // listCertificates
@@ -248,9 +228,9 @@ namespace CwOpcUaEndpoint
             resources.ApplyResources(this.listCertificates, "listCertificates");
             this.listCertificates.AutoArrange = false;
             this.listCertificates.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
-            this.collType,
+            this.colStatus,
             this.colName,
-            this.colIOrg});
+            this.colOrg});
             this.listCertificates.FullRowSelect = true;
             this.listCertificates.GridLines = true;
             this.listCertificates.HideSelection = false;
@@ -260,36 +240,36 @@ namespace CwOpcUaEndpoint
             this.listCertificates.View = System.Windows.Forms.View.Details;
             this.listCertificates.SelectedIndexChanged += new System.EventHandler(this.listCertificates_SelectedIndexChanged);
             // 
-            // collType
+            // colStatus
             // 
-            resources.ApplyResources(this.collType, "collType");
+            resources.ApplyResources(this.colStatus, "colStatus");
             // 
             // colName
             // 
             resources.ApplyResources(this.colName, "colName");
             // 
-            // colIOrg
+            // colOrg
             // 
-            resources.ApplyResources(this.colIOrg, "colIOrg");
+            resources.ApplyResources(this.colOrg, "colOrg");
             // 
             // buttonTrust
             // 
             resources.ApplyResources(this.buttonTrust, "buttonTrust");
             this.buttonTrust.Name = "buttonTrust";
             this.buttonTrust.UseVisualStyleBackColor = true;
-            this.buttonTrust.Click += new System.EventHandler(this.button1_Click);
+            this.buttonTrust.Click += new System.EventHandler(this.buttonTrust_Click);
             // 
-            // button1
+            // buttonClose
             // 
-            resources.ApplyResources(this.button1, "button1");
-            this.button1.Name = "button1";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click_1);
+            resources.ApplyResources(this.buttonClose, "buttonClose");
+            this.buttonClose.Name = "buttonClose";
+            this.buttonClose.UseVisualStyleBackColor = true;
+            this.buttonClose.Click += new System.EventHandler(this.buttonClose_Click);
             // 
             // Certificates
             // 
             resources.ApplyResources(this, "$this");
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.buttonClose);
             this.Controls.Add(this.listCertificates);
             this.Controls.Add(this.buttonTrust);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;

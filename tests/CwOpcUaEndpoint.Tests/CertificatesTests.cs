@@ -83,7 +83,7 @@ namespace CwOpcUaEndpoint.Tests
                         form.Show();
                         Row(form, "Own Certificate").Selected = true;
                         Assert.False(Private.Get<Button>(form, "buttonTrust").Enabled);
-                        Private.Call(form, "button1_Click", form, EventArgs.Empty);
+                        Private.Call(form, "buttonTrust_Click", form, EventArgs.Empty);
                         Assert.NotNull(Row(form, "Untrusted"));
                     }
                 });
