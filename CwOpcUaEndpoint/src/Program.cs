@@ -44,8 +44,7 @@ namespace CwOpcUaEndpoint
             if ((args.Count() >= 1) && (args[0] == "cert"))
             {
                 // Pass culture of language
-                System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("en");
-                System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en");
 
                 // Show certificate window
                 Application.Run(new Certificates(application.ApplicationConfiguration, Language));
@@ -53,10 +52,9 @@ namespace CwOpcUaEndpoint
             else if ((args.Count() <= 1) || ((args.Count() == 2) && (args[0].StartsWith("/dmf:"))))
             {
                 // Pass culture of language
-                System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("en");
-                System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en");
 
-                // Remove extra quote marks
+                // The file is args[0], or args[1] without its "/par:" prefix
                 string Param = "";
                 if (args.Count() == 1)
                 {
@@ -72,49 +70,46 @@ namespace CwOpcUaEndpoint
             else if ((args.Count() >= 1) && (args[0].StartsWith("endpoint_")))
             {
                 // Starts as a service (args[1] is the language)
-                ServiceHost CwOpc;
-                CwOpc = new ServiceHost(typeof(CW_WCF.CwOpcService));
+                ServiceHost host = new ServiceHost(typeof(CW_WCF.CwOpcService));
                 try
                 {
-                    CwOpc.Open();
+                    host.Open();
                 }
                 catch (Exception ex)
                 {
                     // Without an open host there is no port to register: say why and end.
                     MessageBox.Show(ex.Message, args[0], MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    CwOpc.Abort();
+                    host.Abort();
                     return;
                 }
                 // Pass language
-                int llanguage = 0;
+                int requestedLanguage = 0;
                 try
                 {
-                    llanguage = int.Parse(args[1]);
+                    requestedLanguage = int.Parse(args[1]);
                 }
                 catch { }
-                if (llanguage == 1029)
+                if (requestedLanguage == 1029)
                 {
-                    System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("cs");
-                    System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("cs");
                     Language = 1029;
                 }
                 else
                 {
-                    System.Globalization.CultureInfo cul = new System.Globalization.CultureInfo("en");
-                    System.Threading.Thread.CurrentThread.CurrentUICulture = cul;
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en");
                     Language = 1033;
                 }
                 CW_WCF.CwOpcService.CallCwOpc = new Endpoint(application.ApplicationConfiguration) { Language = Language };
-                if (CwOpc.ChannelDispatchers.Count > 0 && args.Count() > 0)
+                if (host.ChannelDispatchers.Count > 0 && args.Count() > 0)
                 {
-                    int port = CwOpc.ChannelDispatchers[0].Listener.Uri.Port;
+                    int port = host.ChannelDispatchers[0].Listener.Uri.Port;
                     while (true)
                         try
                         {
-                            Microsoft.Win32.RegistryKey WaitHandle = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\BridaNix\\Control Web OPC UA Driver");
+                            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\BridaNix\\Control Web OPC UA Driver");
 
-                            WaitHandle.SetValue(args[0], port.ToString());
-                            WaitHandle.Close();
+                            key.SetValue(args[0], port.ToString());
+                            key.Close();
                             break;
                         }
                         catch
@@ -124,7 +119,7 @@ namespace CwOpcUaEndpoint
 
                     Application.Run();
                 }
-                CwOpc.Close();
+                host.Close();
             }
         }
     }
