@@ -91,7 +91,7 @@ namespace CW_WCF
         }
 
         /// <summary>
-        /// ReadS_AddRequests - Fügt zusätzliche Vorhandene Kanäle zur Abfrage
+        /// ReadS_AddRequest - Fügt zusätzliche Vorhandene Kanäle zur Abfrage
         /// </summary>
         /// <param name="Idx"> Parallele Bulk Reads Position (Gruppenreferenz)</param>
         /// <param name="Items"> Anzahl der Anfragen </param>
@@ -103,7 +103,7 @@ namespace CW_WCF
         }
 
         /// <summary>
-        /// ReadS_Reads - Sendet Bulk Read Anfragen zum Server
+        /// ReadS_Read - Sendet Bulk Read Anfragen zum Server
         /// </summary>
         /// <returns> Erfolg </returns>
         public virtual bool ReadS_Read()

@@ -149,7 +149,7 @@ namespace CW_WCF
         }
 
         /// <summary>
-        /// ReadS_AddRequests -  Fügt zusätzliche Vorhandene Kanäle zur Abfrage
+        /// ReadS_AddRequest -  Fügt zusätzliche Vorhandene Kanäle zur Abfrage
         /// </summary>
         /// <param name="Idx"> Parallele Bulk Reads Position (Gruppenreferenz)</param>
         /// <param name="Items"> Anzahl der Anfragen </param>

@@ -78,7 +78,7 @@ namespace CW_WCF
         bool ReadS_Start(int Items);
 
         /// <summary>
-        /// ReadS_AddRequests - Fügt zusätzliche Vorhandene Kanäle zur Abfrage
+        /// ReadS_AddRequest - Fügt zusätzliche Vorhandene Kanäle zur Abfrage
         /// </summary>
         /// <param name="Idx"> Parallele Bulk Reads Position (Gruppenreferenz)</param>
         /// <param name="Items"> Anzahl der Anfragen </param>
@@ -88,7 +88,7 @@ namespace CW_WCF
         bool ReadS_AddRequest(int Idx,int Items,int[] ChannelNumber);
 
         /// <summary>
-        /// ReadS_Reads - Sendet Bulk Read Anfragen zum Server
+        /// ReadS_Read - Sendet Bulk Read Anfragen zum Server
         /// </summary>
         /// <returns> Erfolg </returns>
         [OperationContract]
