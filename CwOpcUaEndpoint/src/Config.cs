@@ -699,7 +699,7 @@ namespace CwOpcUaEndpoint
                 ErrorString += ", ";
 
             StringBuilder sb = new StringBuilder("");
-            Endpoint.SatusCode2TextAppend(er.StatusCode, ref sb, true);
+            Endpoint.StatusCode2TextAppend(er.StatusCode, ref sb, true);
 
             ErrorString += sb;
 

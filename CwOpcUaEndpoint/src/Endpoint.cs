@@ -68,7 +68,7 @@ namespace CwOpcUaEndpoint
                     GroupSubscription.KeepAliveCount = 10;
                     GroupSubscription.LifetimeCount = 100;
                     GroupSubscription.MaxNotificationsPerPublish = 1000;
-                    GroupSubscription.Priority = pServerSupportWriteArrayRanges;
+                    GroupSubscription.Priority = 100;
                     session.AddSubscription(GroupSubscription);
                     GroupSubscription.Create();
                 }
@@ -121,6 +121,11 @@ namespace CwOpcUaEndpoint
                     // first channel of the array. A scalar channel takes the first element only.
                     int ChN = (int)monitoredItem.Handle;
                     int Idx = 0;
+                    // An array notification is spread over consecutive channels starting at
+                    // the item's handle, which is the array's first channel. Element Idx goes
+                    // to channel Handle + Idx for as long as the array has elements and the
+                    // channel still belongs to the same array. Channels past the end of the
+                    // array are never reached.
                     for (CItem i = Items[ChN]; Idx < a.Length && (Idx == 0 || i.arrayInfo != null) && i.arrayInfo == Items[ChN].arrayInfo; Idx++, ChN++)
                     {
                         CW_WCF.CwOpcService.CwService.OnChangeNotification(ChN, Object2TransportObject(a.GetValue(Idx)));
@@ -135,11 +140,11 @@ namespace CwOpcUaEndpoint
             OutDebug("[Endpoint] MonitoredItem Notification END");
         }
 
-        public static void SatusCode2TextAppend(uint err, ref StringBuilder ErrorString, bool AddComa = true)
+        public static void StatusCode2TextAppend(uint err, ref StringBuilder ErrorString, bool AddComma = true)
         {
             // A comma is added only between entries. The first entry in an empty builder gets
             // none.
-            if (AddComa)
+            if (AddComma)
                 if (ErrorString.Length > 0)
                 {
                     ErrorString.Append(", ");
@@ -1126,11 +1131,6 @@ namespace CwOpcUaEndpoint
                     break;
                 case 0x809E0000:
                     {
-                        // An array notification is spread over consecutive channels starting at
-                        // the item's handle, which is the array's first channel. Element Idx goes
-                        // to channel Handle + Idx for as long as the array has elements and the
-                        // channel still belongs to the same array. Channels past the end of the
-                        // array are never reached.
                         ErrorString.Append("Expected data is unavailable for the requested time range due to an un-mounted volume, an off-line archive or tape, or similar reason for temporary unavailability");
                     }
                     break;
@@ -1339,7 +1339,6 @@ namespace CwOpcUaEndpoint
             try
             {
                 OutDebug("[Endpoint] Connect start URL:" + URL + " Security:" + Security.ToString());
-                Opc.Ua.Client.Session session;
                 EndpointDescription endpointDescription = CoreClientUtils.SelectEndpoint(URL, Security);
                 EndpointConfiguration endpointConfiguration = EndpointConfiguration.Create(Configuration);
                 ConfiguredEndpoint endpoint = new ConfiguredEndpoint(null, endpointDescription, endpointConfiguration);
@@ -1375,7 +1374,7 @@ namespace CwOpcUaEndpoint
                     {
                         ErrorString.Append(", ");
                     }
-                    SatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
+                    StatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
                     String s = "";
                     if (se.LocalizedText != null)
                     {
@@ -1399,7 +1398,7 @@ namespace CwOpcUaEndpoint
                 (Opc.Ua.ServiceResultException se)
             {
                 ErrorString = new StringBuilder("");
-                SatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
+                StatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
                 String s = "";
                 if (se.LocalizedText != null)
                 {
@@ -1627,7 +1626,7 @@ namespace CwOpcUaEndpoint
                 return false;
             }
         }
-        private void AddErrorTitleOrComa(ref StringBuilder ErrorString)
+        private void AddErrorTitleOrComma(ref StringBuilder ErrorString)
         {
             if (ErrorString.Length == 0)
                 ErrorString.Append(Error("Can not create channel(s):", "Nelze vytvořit kanál:")); else
@@ -1684,23 +1683,23 @@ namespace CwOpcUaEndpoint
                     i = null;
                     foreach (CItem CurrentItem in g.Items)
                     {
-                        bool ThisErrorString = false;
+                        bool ItemHasError = false;
                         // This must use the same test as the request loop, or the value index
                         // drifts away from the items.
                         if ((CurrentItem.arrayInfo == null) || (i == null) || (i.arrayInfo != CurrentItem.arrayInfo))
                         {
                             if ((CurrentItemIdx >= values.Count) || (values[CurrentItemIdx] == null) || (values[CurrentItemIdx].Value == null))
                             {
-                                AddErrorTitleOrComa(ref ErrorString);
+                                AddErrorTitleOrComma(ref ErrorString);
                                 ErrorString.Append(CurrentItem.ChannelNumber.ToString());
-                                ThisErrorString = true;
+                                ItemHasError = true;
                                 // values[CurrentItemIdx] is indexed even when the first test
                                 // failed on CurrentItemIdx >= values.Count, so an index past the
                                 // end throws and is reported through the generic catch.
                                 if (values[CurrentItemIdx] != null)
                                 {
                                     ErrorString.Append("-" + Error("error reading type ", "chyba při čtení typu "));
-                                    SatusCode2TextAppend(values[CurrentItemIdx].StatusCode.Code, ref ErrorString, false);
+                                    StatusCode2TextAppend(values[CurrentItemIdx].StatusCode.Code, ref ErrorString, false);
                                 }
                             }
                             else
@@ -1715,22 +1714,22 @@ namespace CwOpcUaEndpoint
                                     CurrentItem.itemInfo.builtInType = builtInType;
                                     if (builtInType == BuiltInType.Null)
                                     {
-                                        AddErrorTitleOrComa(ref ErrorString);
+                                        AddErrorTitleOrComma(ref ErrorString);
                                         ErrorString.Append(CurrentItem.ChannelNumber.ToString() + "-" + Error("unsuported id type", "nepodporovaný datový typ položky"));
-                                        ThisErrorString = true;
+                                        ItemHasError = true;
                                     }
                                 }
                                 else
                                 {
-                                    AddErrorTitleOrComa(ref ErrorString);
+                                    AddErrorTitleOrComma(ref ErrorString);
                                     ErrorString.Append(CurrentItem.ChannelNumber.ToString() + "-" + Error("error reading type", "chyba při čtení typu"));
-                                    ThisErrorString = true;
+                                    ItemHasError = true;
                                 }
 
                             };
                             CurrentItemIdx++;
                             // ValueRank is checked only when the type was read without error.
-                            if (!ThisErrorString && (CurrentItemIdx < values.Count) && (values[CurrentItemIdx] != null))
+                            if (!ItemHasError && (CurrentItemIdx < values.Count) && (values[CurrentItemIdx] != null))
                             {
                                 Int32 ValueRank = Convert.ToInt32(values[CurrentItemIdx].Value);
                                 if (CurrentItem.itemInfo.builtInType != BuiltInType.ExtensionObject)
@@ -1742,7 +1741,7 @@ namespace CwOpcUaEndpoint
                                         }
                                         else
                                         {
-                                            AddErrorTitleOrComa(ref ErrorString);
+                                            AddErrorTitleOrComma(ref ErrorString);
                                             ErrorString.Append(CurrentItem.ChannelNumber.ToString());
                                             if (CurrentItem.arrayInfo == null)
                                             {
@@ -1834,7 +1833,7 @@ namespace CwOpcUaEndpoint
                     {
                         ErrorString.Append(", ");
                     }
-                    SatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
+                    StatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
                     if ((se.LocalizedText != null) && (se.LocalizedText.ToString().Length > 0))
                     {
                         ErrorString.Append(": ");
@@ -1847,7 +1846,7 @@ namespace CwOpcUaEndpoint
                 (Opc.Ua.ServiceResultException se)
             {
                 ErrorString = new StringBuilder("");
-                SatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
+                StatusCode2TextAppend(se.StatusCode, ref ErrorString, true);
                 if ((se.LocalizedText != null) && (se.LocalizedText.ToString().Length > 0))
                 {
                     ErrorString.Append(": ");
@@ -1895,7 +1894,7 @@ namespace CwOpcUaEndpoint
                             &&
                             ((ChannelNumber[IdxN - 1] + 1 == ChannelNumber[IdxN]) && (CurrentItem.arrayInfo == Items[ChannelNumber[IdxN]].arrayInfo))
                             ) IdxN++;
-                    CItem LastUseIndex = Items[ChannelNumber[IdxN - 1]];
+                    CItem LastItem = Items[ChannelNumber[IdxN - 1]];
                     ReadValueId NewReadValueId = new ReadValueId();
                     NewReadValueId.NodeId = CurrentItem.sourceId;
                     NewReadValueId.AttributeId = Attributes.Value;
@@ -1913,7 +1912,7 @@ namespace CwOpcUaEndpoint
                             {
                                 // Index ranges use the OPC UA "first:last" form, and both ends are
                                 // inclusive.
-                                NewReadValueId.IndexRange = CurrentItem.ArrayIndex.ToString() + ":" + LastUseIndex.ArrayIndex.ToString().ToString();
+                                NewReadValueId.IndexRange = CurrentItem.ArrayIndex.ToString() + ":" + LastItem.ArrayIndex.ToString();
                             }
                         }
                     ReadItems.Add(NewReadValueId);
@@ -2403,7 +2402,7 @@ namespace CwOpcUaEndpoint
         /// <summary>
         /// A missing value becomes 0 so the numeric and boolean conversions below can handle it.
         /// </summary>
-        private object CHN(object o)
+        private object NullToZero(object o)
         {
             if (o == null)
                 return 0;
@@ -2448,17 +2447,17 @@ namespace CwOpcUaEndpoint
                             &&
                             ((ChannelNumber[IdxN - 1] + 1 == ChannelNumber[IdxN]) && (CurrentItem.arrayInfo == Items[ChannelNumber[IdxN]].arrayInfo))
                             ) IdxN++;
-                    int LastChannelNum1;
-                    CItem LastUseIndex;
+                    int LastChNum;
+                    CItem LastItem;
                     if (IdxN == Idx + 1)
                     {
-                        LastChannelNum1 = ChNum;
-                        LastUseIndex = CurrentItem;
+                        LastChNum = ChNum;
+                        LastItem = CurrentItem;
                     }
                     else
                     {
-                        LastChannelNum1 = ChannelNumber[IdxN - 1];
-                        LastUseIndex = Items[LastChannelNum1];
+                        LastChNum = ChannelNumber[IdxN - 1];
+                        LastItem = Items[LastChNum];
                     }
                     // The incoming values are cached on each item so a full-array write can be put
                     // together from the last known value of every channel, not only those in this
@@ -2470,18 +2469,18 @@ namespace CwOpcUaEndpoint
                     // Without write-range support the whole array is written. The loops below then
                     // cover every channel from FirstChannel to LastChannel, and channels not
                     // written in this call use their cached WriteValue. A channel never written
-                    // gives null, which CHN turns into 0.
+                    // gives null, which NullToZero turns into 0.
                     if ((!ServerSupportWriteArrayRanges) && (CurrentItem.arrayInfo != null))
                     {
                         ChNum = CurrentItem.arrayInfo.FirstChannel;
-                        LastChannelNum1 = CurrentItem.arrayInfo.LastChannel;
+                        LastChNum = CurrentItem.arrayInfo.LastChannel;
                     }
                     // An extension object is always written whole, because its byte body is sent
                     // back as one value. A scalar channel on one writes the body's first byte.
                     if ((CurrentItem.itemInfo.builtInType == BuiltInType.ExtensionObject) && (CurrentItem.arrayInfo != null))
                     {
                         ChNum = CurrentItem.arrayInfo.FirstChannel;
-                        LastChannelNum1 = CurrentItem.arrayInfo.LastChannel;
+                        LastChNum = CurrentItem.arrayInfo.LastChannel;
                     }
                     WriteValue NewValue = new WriteValue();
                     NewValue.NodeId = CurrentItem.sourceId;
@@ -2510,7 +2509,7 @@ namespace CwOpcUaEndpoint
                             }
                             else
                             {
-                                NewValue.IndexRange = CurrentItem.ArrayIndex.ToString() + ":" + LastUseIndex.ArrayIndex.ToString().ToString();
+                                NewValue.IndexRange = CurrentItem.ArrayIndex.ToString() + ":" + LastItem.ArrayIndex.ToString();
                             };
                         }
                         double min, max;
@@ -2520,9 +2519,9 @@ namespace CwOpcUaEndpoint
                             // value saturates instead of throwing. For a Byte array, 300 becomes
                             // 255 and -5 becomes 0. The clamped value replaces the cached
                             // WriteValue, so it is also used by later whole-array writes.
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
-                                double d = Convert.ToDouble(CHN(Items[i].WriteValue));
+                                double d = Convert.ToDouble(NullToZero(Items[i].WriteValue));
                                 if (d > max) Items[i].WriteValue = max;
                                 if (d < min) Items[i].WriteValue = min;
                             }
@@ -2533,17 +2532,17 @@ namespace CwOpcUaEndpoint
                             // element i - ChNum taken from channel i, and the same object is then
                             // written back. The cached body therefore always reflects the last
                             // write.
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
-                                (CurrentItem.itemInfo.ExtensionObjectValue.Body as byte[])[i - ChNum] = Convert.ToByte(CHN(Items[i].WriteValue));
+                                (CurrentItem.itemInfo.ExtensionObjectValue.Body as byte[])[i - ChNum] = Convert.ToByte(NullToZero(Items[i].WriteValue));
                             }
                             NewValue.Value.Value = CurrentItem.itemInfo.ExtensionObjectValue;
                         }
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.ExpandedNodeId)
                         {
-                            ExpandedNodeId[] values7 = new ExpandedNodeId[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            ExpandedNodeId[] values7 = new ExpandedNodeId[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
                                 Object o = Items[i].WriteValue;
                                 if (o == null)
@@ -2556,8 +2555,8 @@ namespace CwOpcUaEndpoint
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.NodeId)
                         {
-                            NodeId[] values7 = new NodeId[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            NodeId[] values7 = new NodeId[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
                                 Object o = Items[i].WriteValue;
                                 if (o == null)
@@ -2570,8 +2569,8 @@ namespace CwOpcUaEndpoint
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.QualifiedName)
                         {
-                            QualifiedName[] values7 = new QualifiedName[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            QualifiedName[] values7 = new QualifiedName[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
                                 Object o = Items[i].WriteValue;
                                 if (o == null)
@@ -2584,8 +2583,8 @@ namespace CwOpcUaEndpoint
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.LocalizedText)
                         {
-                            LocalizedText[] values7 = new LocalizedText[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            LocalizedText[] values7 = new LocalizedText[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
                                 Object o = Items[i].WriteValue;
                                 if (o == null)
@@ -2598,20 +2597,20 @@ namespace CwOpcUaEndpoint
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.Boolean)
                         {
-                            bool[] values1 = new bool[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values1[i - ChNum] = Convert.ToBoolean(CHN(Items[i].WriteValue));
+                            bool[] values1 = new bool[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values1[i - ChNum] = Convert.ToBoolean(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values1;
                         }
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.String)
                         {
-                            string[] values12 = new string[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
+                            string[] values12 = new string[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
                             {
                                 Object o = Items[i].WriteValue;
                                 if (o == null)
-                                    values12[i - ChNum] = Convert.ToString("");
+                                    values12[i - ChNum] = "";
                                 else
                                     values12[i - ChNum] = Convert.ToString(o);
                             }
@@ -2620,94 +2619,94 @@ namespace CwOpcUaEndpoint
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.Double)
                         {
-                            double[] values11 = new double[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values11[i - ChNum] = Convert.ToDouble(CHN(Items[i].WriteValue));
+                            double[] values11 = new double[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values11[i - ChNum] = Convert.ToDouble(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values11;
                         }
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.Float)
                         {
-                            float[] values10 = new float[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values10[i - ChNum] = Convert.ToSingle(CHN(Items[i].WriteValue));
+                            float[] values10 = new float[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values10[i - ChNum] = Convert.ToSingle(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values10;
                         }
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.Byte)
                         {
-                            byte[] values3 = new byte[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values3[i - ChNum] = Convert.ToByte(CHN(Items[i].WriteValue));
+                            byte[] values3 = new byte[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values3[i - ChNum] = Convert.ToByte(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values3;
                         }
                         else
                             if (CurrentItem.itemInfo.builtInType == BuiltInType.SByte)
                         {
-                            sbyte[] values2 = new sbyte[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values2[i - ChNum] = Convert.ToSByte(CHN(Items[i].WriteValue));
+                            sbyte[] values2 = new sbyte[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values2[i - ChNum] = Convert.ToSByte(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values2;
                         }
                         else
                                 if (CurrentItem.itemInfo.builtInType == BuiltInType.Int16)
                         {
-                            short[] values4 = new short[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values4[i - ChNum] = Convert.ToInt16(CHN(Items[i].WriteValue));
+                            short[] values4 = new short[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values4[i - ChNum] = Convert.ToInt16(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values4;
                         }
                         else
                                     if (CurrentItem.itemInfo.builtInType == BuiltInType.Int32)
                         {
-                            int[] values6 = new int[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values6[i - ChNum] = Convert.ToInt32(CHN(Items[i].WriteValue));
+                            int[] values6 = new int[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values6[i - ChNum] = Convert.ToInt32(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values6;
                         }
                         else
                                         if (CurrentItem.itemInfo.builtInType == BuiltInType.Int64)
                         {
-                            long[] values8 = new long[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values8[i - ChNum] = Convert.ToInt64(CHN(Items[i].WriteValue));
+                            long[] values8 = new long[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values8[i - ChNum] = Convert.ToInt64(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values8;
                         }
                         else
                                             if (CurrentItem.itemInfo.builtInType == BuiltInType.UInt16)
                         {
-                            ushort[] values5 = new ushort[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values5[i - ChNum] = Convert.ToUInt16(CHN(Items[i].WriteValue));
+                            ushort[] values5 = new ushort[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values5[i - ChNum] = Convert.ToUInt16(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values5;
                         }
                         else
                                                 if (CurrentItem.itemInfo.builtInType == BuiltInType.UInt32)
                         {
-                            uint[] values7 = new uint[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values7[i - ChNum] = Convert.ToUInt32(CHN(Items[i].WriteValue));
+                            uint[] values7 = new uint[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values7[i - ChNum] = Convert.ToUInt32(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values7;
                         }
                         else
                                                     if (CurrentItem.itemInfo.builtInType == BuiltInType.UInt64)
                         {
-                            ulong[] values9 = new ulong[LastChannelNum1 - ChNum + 1];
-                            for (int i = ChNum; i <= LastChannelNum1; i++)
-                                values9[i - ChNum] = Convert.ToUInt64(CHN(Items[i].WriteValue));
+                            ulong[] values9 = new ulong[LastChNum - ChNum + 1];
+                            for (int i = ChNum; i <= LastChNum; i++)
+                                values9[i - ChNum] = Convert.ToUInt64(NullToZero(Items[i].WriteValue));
                             NewValue.Value.Value = values9;
                         }
 
                     };
                     ItemsToWrite.Add(NewValue);
                 }
-                StatusCodeCollection resultss = null;
-                DiagnosticInfoCollection diagnosticss = null;
+                StatusCodeCollection results = null;
+                DiagnosticInfoCollection diagnosticInfos = null;
                 OutDebug("[Endpoint] Write >>");
                 UaSession.Write(null,
                     ItemsToWrite,
-                    out resultss,
-                    out diagnosticss
+                    out results,
+                    out diagnosticInfos
                     );
                 OutDebug("[Endpoint] Write <<");
                 Idx = 0;
@@ -2722,7 +2721,7 @@ namespace CwOpcUaEndpoint
                     do
                     {
                         Value[IdxF2] = null;
-                        Value[IdxF2] = resultss[j].Code;
+                        Value[IdxF2] = results[j].Code;
                         IdxF2++;
                     }
                     while ((CurrentItem.arrayInfo != null)
@@ -2753,7 +2752,7 @@ namespace CwOpcUaEndpoint
         public override bool QueryErrorCode(uint ErrorCode, out StringBuilder ErrorText)
         {
             ErrorText = new StringBuilder("");
-            SatusCode2TextAppend(ErrorCode, ref ErrorText);
+            StatusCode2TextAppend(ErrorCode, ref ErrorText);
             return true;
         }
         private void OutDebug(String Message)
