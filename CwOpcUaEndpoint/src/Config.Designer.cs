@@ -322,7 +322,7 @@ namespace CwOpcUaEndpoint
             resources.ApplyResources(this.toolDeleteItem, "toolDeleteItem");
             this.toolDeleteItem.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
             this.toolDeleteItem.Name = "toolDeleteItem";
-            this.toolDeleteItem.Click += new System.EventHandler(this.toolStripButton8_Click_1);
+            this.toolDeleteItem.Click += new System.EventHandler(this.toolDeleteItem_Click);
             // 
             // toolStripSeparator3
             // 

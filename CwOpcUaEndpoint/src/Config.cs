@@ -192,22 +192,19 @@ namespace CwOpcUaEndpoint
                                                 "Chybná definice kanálu:" + labCI[0]);
                                 return false;
                             }
-                            int tmpcis;
-                            if (!Int32.TryParse(ccis[0], out tmpcis))
+                            if (!Int32.TryParse(ccis[0], out cis1))
                             {
                                 ErrorString = Lan("Invalid channel number" + ccis[0],
                                                 "Chybné číslo kanálu " + ccis[0]);
                                 return false;
                             }
-                            cis1 = tmpcis;
 
-                            if (!Int32.TryParse(ccis[2], out tmpcis))
+                            if (!Int32.TryParse(ccis[2], out cis2))
                             {
                                 ErrorString = Lan("Invalid channel number" + ccis[2],
                                                 "Chybné číslo kanálu " + ccis[2]);
                                 return false;
                             }
-                            cis2 = tmpcis;
 
                             // Equal ends are allowed and describe a single channel.
                             if (cis1 > cis2)
@@ -219,15 +216,13 @@ namespace CwOpcUaEndpoint
                         }
                         else
                         {
-                            int tmpcis;
-                            if (!Int32.TryParse(labCI[0], out tmpcis))
+                            if (!Int32.TryParse(labCI[0], out cis1))
                             {
                                 ErrorString = Lan("Invalid channel number" + labCI[0],
                                                 "Chybné číslo kanálu " + labCI[0]);
                                 return false;
                             }
-                            cis1 = tmpcis;
-                            cis2 = tmpcis;
+                            cis2 = cis1;
                         }
 
                         if (cis2 > LastchannelNumber)
@@ -308,7 +303,7 @@ namespace CwOpcUaEndpoint
             ParFilePath = _ParFilePath;
             try
             {
-                IniReader Ini = new IniReader(ParFilePath.ToString());
+                IniReader Ini = new IniReader(ParFilePath);
 
 
                 // sekce server
@@ -491,60 +486,60 @@ namespace CwOpcUaEndpoint
                             file.WriteLine("[items]");
                         }
 
-                        foreach (ChannelDesc cis in gr.Channels)
+                        foreach (ChannelDesc ch in gr.Channels)
                         {
                             if (gr.Monitored)
                             {
                                 // This is written before every item because ReadChannels applies
                                 // the latest sampling_interval to the items that follow it.
-                                file.WriteLine("  sampling_interval = " + cis.SamplingInterval);
+                                file.WriteLine("  sampling_interval = " + ch.SamplingInterval);
                             }
                             String line = "";
                             // A single channel is written without a range so that it reads back
                             // through the plain-number branch.
-                            if (cis.DriverIndexFirst == cis.DriverIndexLast)
+                            if (ch.DriverIndexFirst == ch.DriverIndexLast)
                             {
-                                line += "  " + cis.DriverIndexFirst;
+                                line += "  " + ch.DriverIndexFirst;
                             }
                             else
                             {
-                                line += "  " + cis.DriverIndexFirst + ".." + cis.DriverIndexLast;
+                                line += "  " + ch.DriverIndexFirst + ".." + ch.DriverIndexLast;
                             }
                             line += ",";
 
                             // typ
-                            if (cis.ChType == TControlWebValueType.vtBoolean)
+                            if (ch.ChType == TControlWebValueType.vtBoolean)
                                 line += "boolean";
-                            if (cis.ChType == TControlWebValueType.vtShortInt)
+                            if (ch.ChType == TControlWebValueType.vtShortInt)
                                 line += "shortint";
-                            if (cis.ChType == TControlWebValueType.vtShortCard)
+                            if (ch.ChType == TControlWebValueType.vtShortCard)
                                 line += "shortcard";
-                            if (cis.ChType == TControlWebValueType.vtInteger)
+                            if (ch.ChType == TControlWebValueType.vtInteger)
                                 line += "integer";
-                            if (cis.ChType == TControlWebValueType.vtCardinal)
+                            if (ch.ChType == TControlWebValueType.vtCardinal)
                                 line += "cardinal";
-                            if (cis.ChType == TControlWebValueType.vtLongInt)
+                            if (ch.ChType == TControlWebValueType.vtLongInt)
                                 line += "longint";
-                            if (cis.ChType == TControlWebValueType.vtLongCard)
+                            if (ch.ChType == TControlWebValueType.vtLongCard)
                                 line += "longcard";
-                            if (cis.ChType == TControlWebValueType.vtReal)
+                            if (ch.ChType == TControlWebValueType.vtReal)
                                 line += "shortreal";
-                            if (cis.ChType == TControlWebValueType.vtLongReal)
+                            if (ch.ChType == TControlWebValueType.vtLongReal)
                                 line += "real";
-                            if (cis.ChType == TControlWebValueType.vtDString)
+                            if (ch.ChType == TControlWebValueType.vtDString)
                                 line += "string";
                             line += ",";
 
                             // smer
-                            if (cis.ChDir == TControlWebDirection.dirBidirect)
+                            if (ch.ChDir == TControlWebDirection.dirBidirect)
                                 line += "bidirect";
-                            if (cis.ChDir == TControlWebDirection.dirInput)
+                            if (ch.ChDir == TControlWebDirection.dirInput)
                                 line += "input";
-                            if (cis.ChDir == TControlWebDirection.dirOutput)
+                            if (ch.ChDir == TControlWebDirection.dirOutput)
                                 line += "output";
                             line += "=";
 
-                            line += cis.ItemId;
+                            line += ch.ItemId;
                             file.WriteLine(line);
                         }
                     }
@@ -755,8 +750,6 @@ namespace CwOpcUaEndpoint
                     ClientBase.ValidateDiagnosticInfos(diagnosticInfos, nodesToBrowse);
 
                     ByteStringCollection continuationPoints = new ByteStringCollection();
-                    int batchSize = 1;
-
                     for (int ii = 0; ii < nodesToBrowse.Count; ii++)
                     {
                         // check for error.
@@ -802,8 +795,6 @@ namespace CwOpcUaEndpoint
                             continuationPoints,
                             out results,
                             out diagnosticInfos);
-
-                        batchSize++;
 
                         ClientBase.ValidateResponse(results, continuationPoints);
                         ClientBase.ValidateDiagnosticInfos(diagnosticInfos, continuationPoints);
@@ -869,9 +860,8 @@ namespace CwOpcUaEndpoint
             nodeToBrowse1.BrowseDirection = BrowseDirection.Forward;
             nodeToBrowse1.ReferenceTypeId = ReferenceTypeIds.Aggregates;
             nodeToBrowse1.IncludeSubtypes = true;
-            // 0x03 sets the Object and Variable bits of the node class mask, so only those classes
-            // are returned.
-            nodeToBrowse1.NodeClassMask = 0x03;  // bity objekt a promena
+            // Only Objects and Variables are returned.
+            nodeToBrowse1.NodeClassMask = (uint)(NodeClass.Object | NodeClass.Variable);  // bity objekt a promena
             nodeToBrowse1.ResultMask = (uint)BrowseResultMask.All;
 
             BrowseDescription nodeToBrowse2 = new BrowseDescription();
@@ -880,7 +870,7 @@ namespace CwOpcUaEndpoint
             nodeToBrowse2.BrowseDirection = BrowseDirection.Forward;
             nodeToBrowse2.ReferenceTypeId = ReferenceTypeIds.Organizes;
             nodeToBrowse2.IncludeSubtypes = true;
-            nodeToBrowse2.NodeClassMask = 0x03;  // bity objekt a promena
+            nodeToBrowse2.NodeClassMask = (uint)(NodeClass.Object | NodeClass.Variable);  // bity objekt a promena
             nodeToBrowse2.ResultMask = (uint)BrowseResultMask.All;
 
             BrowseDescriptionCollection nodesToBrowse =
@@ -1035,9 +1025,9 @@ namespace CwOpcUaEndpoint
 
             try
             {
-                EndpointDescription endpointDescriptionCollection = await SelectEndpointAsync(Settings._ServerURL.Trim(), Settings.Security);
+                EndpointDescription endpointDescription = await SelectEndpointAsync(Settings._ServerURL.Trim(), Settings.Security);
                 EndpointConfiguration endpointConfiguration = EndpointConfiguration.Create(appConfiguration);
-                ConfiguredEndpoint configuredEndpoint = new ConfiguredEndpoint(null, endpointDescriptionCollection, endpointConfiguration);
+                ConfiguredEndpoint configuredEndpoint = new ConfiguredEndpoint(null, endpointDescription, endpointConfiguration);
                 UserIdentity uid = null;
                 // The identity stays anonymous unless a user name or password is set.
                 if (Settings.UserName != null || Settings.Password != null)
@@ -1114,9 +1104,9 @@ namespace CwOpcUaEndpoint
             {
                 if (tn.Tag is NodeInfo)
                 {
-                    NodeInfo wsi = tn.Tag as NodeInfo;
+                    NodeInfo ni = tn.Tag as NodeInfo;
                     NodeClass nodeClass;
-                    wsi.Update(UaSession, out nodeClass);
+                    ni.Update(UaSession, out nodeClass);
                     if (nodeClass == NodeClass.Variable)
                     {
                         tn.Checked = true;
@@ -1147,9 +1137,9 @@ namespace CwOpcUaEndpoint
                 return;
             if (e.Node.Tag is NodeInfo)
             {
-                NodeInfo wsi = e.Node.Tag as NodeInfo;
+                NodeInfo ni = e.Node.Tag as NodeInfo;
                 NodeClass nodeClass;
-                wsi.Update(UaSession, out nodeClass);
+                ni.Update(UaSession, out nodeClass);
                 if (nodeClass != NodeClass.Variable)
                     e.Cancel = true;
                 if ((nodeClass == NodeClass.Object) &&
@@ -1225,22 +1215,22 @@ namespace CwOpcUaEndpoint
         /// </summary>
         void AddToPar(NodeInfo ni)
         {
-            String nodeIds = "";
+            String nodeId = "";
             try
             {
-                nodeIds = ni._NodeId;
+                nodeId = ni._NodeId;
 
                 NodeClass nodeClass;
                 ni.Update(UaSession, out nodeClass);
                 if (nodeClass != NodeClass.Variable)
                     return;
 
-                TControlWebValueType wtyp = TControlWebValueType.vtDString;;
+                TControlWebValueType wtyp = TControlWebValueType.vtDString;
 
                 // Direction comes from the current user's access rights on the node, not from the
                 // node's general access level.
-                bool read = (ni.UserAccessLevelByte & (byte)AccessLevels.CurrentRead) != 0;
-                bool write = (ni.UserAccessLevelByte & (byte)AccessLevels.CurrentWrite) != 0;
+                bool read = (ni.UserAccessLevelByte & AccessLevels.CurrentRead) != 0;
+                bool write = (ni.UserAccessLevelByte & AccessLevels.CurrentWrite) != 0;
 
                 if (!read && !write)
                 {
@@ -1249,7 +1239,7 @@ namespace CwOpcUaEndpoint
                 }
 
                 // A scalar takes one channel.
-                UInt32 cis = 1;
+                UInt32 channelCount = 1;
 
                 if (ni.UABuildInType == BuiltInType.Boolean)
                     wtyp = TControlWebValueType.vtBoolean;
@@ -1296,7 +1286,7 @@ namespace CwOpcUaEndpoint
                     write = false;
 
                 if (ni.UABuildInType == BuiltInType.ExtensionObject)
-                    cis = (uint)((ni.ItemValue as ExtensionObject).Body as Array).Length;
+                    channelCount = (uint)((ni.ItemValue as ExtensionObject).Body as Array).Length;
                 else
                 if (ni.ItemValue != null && ni.ItemValue is System.Array)
                 {
@@ -1308,25 +1298,25 @@ namespace CwOpcUaEndpoint
                       ni.ValueRankInt == ValueRanks.OneDimension ||
                       ni.ValueRankInt == ValueRanks.TwoDimensions)
                     {
-                        cis = (uint)(ni.ItemValue as Array).Length;
+                        channelCount = (uint)(ni.ItemValue as Array).Length;
                     }
                 }
                 // With LastchannelNumber 10 and an array of 5, the channel covers 11..15 and
                 // LastchannelNumber becomes 15.
-                ChannelDesc ch = new ChannelDesc(wtyp, read, write, (uint)(LastchannelNumber + 1), cis, ni._NodeId);
+                ChannelDesc ch = new ChannelDesc(wtyp, read, write, (uint)(LastchannelNumber + 1), channelCount, ni._NodeId);
 
-                LastchannelNumber += (int)cis;
+                LastchannelNumber += (int)channelCount;
 
                 ChannelsGroup gr = null;
-                TreeNode tn = null;
+                TreeNode groupNode = null;
                 if (treePar.SelectedNode.Tag is ChannelDesc)
                 {
-                    tn = treePar.SelectedNode.Parent;
+                    groupNode = treePar.SelectedNode.Parent;
                     gr = (ChannelsGroup)treePar.SelectedNode.Parent.Tag;
                 }
                 else if (treePar.SelectedNode.Tag is ChannelsGroup)
                 {
-                    tn = treePar.SelectedNode;
+                    groupNode = treePar.SelectedNode;
                     gr = (ChannelsGroup)treePar.SelectedNode.Tag;
                 }
                 else
@@ -1339,25 +1329,25 @@ namespace CwOpcUaEndpoint
                     gr = new ChannelsGroup();
                     gr.Monitored = false;
 
-                    tn = new TreeNode(GenGroupTreeTitleName(false));
-                    tn.Tag = gr;
-                    gr.treeElem = tn;
-                    ServerTreeElem.Nodes.Add(tn);
+                    groupNode = new TreeNode(GenGroupTreeTitleName(false));
+                    groupNode.Tag = gr;
+                    gr.treeElem = groupNode;
+                    ServerTreeElem.Nodes.Add(groupNode);
                 }
                 gr.Channels.Add(ch);
                 ch.UpdateSamplingIntervalEnable(gr.Monitored);
 
-                TreeNode Tn = new TreeNode(CreateChannelTreeNodeTitle(ch), 1, 1);
-                ch.treeNode = Tn;
-                Tn.Tag = ch;
-                tn.Nodes.Add(Tn);
-                tn.Expand();
+                TreeNode channelNode = new TreeNode(CreateChannelTreeNodeTitle(ch), 1, 1);
+                ch.treeNode = channelNode;
+                channelNode.Tag = ch;
+                groupNode.Nodes.Add(channelNode);
+                groupNode.Expand();
                 // Adding from the server node selects the new group; otherwise the new channel is
                 // selected. The next add then uses that channel's parent, so repeated adds stay in
                 // one group. Expanding a collapsed group rebuilt its channel nodes, hence ch.treeNode.
                 if (treePar.SelectedNode == ServerTreeElem)
                 {
-                    treePar.SelectedNode = tn;
+                    treePar.SelectedNode = groupNode;
                 }
                 else
                 {
@@ -1366,7 +1356,7 @@ namespace CwOpcUaEndpoint
             }
             catch
             {
-                MessageBox.Show(this, "Can not read node information " + nodeIds, "Read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show(this, "Can not read node information " + nodeId, "Read error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1445,21 +1435,11 @@ namespace CwOpcUaEndpoint
             Disconnect();
         }
 
-        private void toolStripButton8_Click(object sender, EventArgs e)
-        {
-
-        }
-
-        private void treePar_KeyPress(object sender, KeyPressEventArgs e)
-        {
-
-        }
-
         /// <summary>
         /// The channel is removed from its group's list as well as from the tree, because SavePar
         /// writes from Channels.
         /// </summary>
-        private void toolStripButton8_Click_1(object sender, EventArgs e)
+        private void toolDeleteItem_Click(object sender, EventArgs e)
         {
             if ((treePar.SelectedNode.Tag is ChannelDesc) && (treePar.SelectedNode.Parent.Tag is ChannelsGroup))
             {

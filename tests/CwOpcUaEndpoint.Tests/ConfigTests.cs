@@ -310,7 +310,7 @@ namespace CwOpcUaEndpoint.Tests
                 Ui.Run(() => par.SelectedNode = groups[2]);
                 Click(form, "toolDeleteGroup_Click");
                 Ui.Run(() => par.SelectedNode = groups[1].Nodes[0]);
-                Click(form, "toolStripButton8_Click_1");
+                Click(form, "toolDeleteItem_Click");
                 Ui.Run(() => par.SelectedNode = groups[1].Nodes[0]);
                 Ui.Run(() => Private.Call(form, "treePar_KeyDown", par, new KeyEventArgs(Keys.Delete)));
                 Assert.Equal("Delete: Are you sure you want to delete selected channel", Message());
