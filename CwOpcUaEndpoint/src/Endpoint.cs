@@ -1351,7 +1351,7 @@ namespace CwOpcUaEndpoint
                 }
                 // The session timeout is 60 000 ms. Waiting on the task wraps failures in an
                 // AggregateException, and its catch below turns each inner status into text.
-                Task<Opc.Ua.Client.Session> t = Opc.Ua.Client.Session.Create(Configuration, endpoint, false, false, "CWOpcUaEndpointSessionName", (uint)(60 * 1000), UserIdentity, null);
+                Task<Opc.Ua.Client.Session> t = Opc.Ua.Client.Session.Create(Configuration, endpoint, false, false, "CWOpcUaEndpointSessionName", 60 * 1000, UserIdentity, null);
                 t.Wait();
                 UaSession = t.Result;
                 // The keep-alive interval in ms, set through SetParameter, is applied after the
